@@ -1,0 +1,82 @@
+using System;
+using System.ComponentModel;
+using System.Collections.Generic;
+using System.Linq;
+
+using MyLib.PropertyGrid.Attributes;
+
+namespace MyLib.PropertyGrid.Converters
+{
+    /// <summary>
+    /// Конвертер для WrappedObjectView: отображает свойства обертки, а также свойства содержимого,
+    /// перечисленные в атрибутах WrappedPropertiesAttribute.
+    /// </summary>
+    public class WrappedObjectConverter : ExpandableObjectConverter
+    {
+        /// <summary>
+        /// The collection is cached after the first call, so later calls with different values or
+        /// attribute filters get the same properties.
+        /// </summary>
+        private PropertyDescriptorCollection properties;
+        
+        #region Статический метод
+
+        private static object UnwrapComponent(object value)
+        {
+            // Every component handed to the content descriptors must be a WrappedObjectView, or
+            // the cast throws.
+            return ((WrappedObjectView)value).Target;
+        }
+
+        #endregion
+
+
+        public override PropertyDescriptorCollection
+            GetProperties(ITypeDescriptorContext context, Object value, Attribute[] attributes)
+        {
+            if (this.properties != null)
+                return this.properties;
+
+            // Добавление обычных свойств выбранного типа.
+
+            List<PropertyDescriptor> tempProperties = new List<PropertyDescriptor>();
+            // The wrapper's own properties keep the component as is; their CopyAttributesAttribute
+            // is resolved here.
+            foreach (PropertyDescriptor propertyDescriptor in base.GetProperties(context, value, attributes))
+                tempProperties.Add(new WrappedPropertyDescriptor(propertyDescriptor));
+
+            // Добавление свойств содержимого, указанных в атрибутах WrappedPropertiesAttribute.
+
+            List<String> sourcePropertyNames = new List<string>();
+
+            // Имена из переданных атрибутов.
+            foreach (Attribute attribute in attributes)
+            {
+                WrappedPropertiesAttribute wrappedPropertiesAttribute = attribute as WrappedPropertiesAttribute;
+                if (wrappedPropertiesAttribute != null)
+                    sourcePropertyNames.AddRange(wrappedPropertiesAttribute.PropertyNames);
+            }
+            // Имена из атрибутов самого объекта.
+            foreach (Attribute attribute in TypeDescriptor.GetAttributes(value))
+            {
+                WrappedPropertiesAttribute wrappedPropertiesAttribute = attribute as WrappedPropertiesAttribute;
+                if (wrappedPropertiesAttribute != null)
+                    sourcePropertyNames.AddRange(wrappedPropertiesAttribute.PropertyNames);
+            }
+
+            // Content properties are included only when their names are listed by a
+            // WrappedPropertiesAttribute, either in the filter attributes or on the object.
+            foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(UnwrapComponent(value)))
+                if (sourcePropertyNames.Contains(property.Name))
+                    tempProperties.Add(new WrappedPropertyDescriptor(property, UnwrapComponent, typeof(WrappedObjectView)));
+
+            // Определение порядка свойств в панели.
+
+            tempProperties.Sort(TypeConverterTools.PropertyOrderingComparer.Compare);
+
+            // The collection is created read-only, since it is cached and shared.
+            this.properties = new PropertyDescriptorCollection(tempProperties.ToArray(), true);
+            return this.properties;            
+        }
+    }
+}
