@@ -439,7 +439,8 @@ namespace MyLib
 			lockTextChanged++;
 			
 			// Character width is measured from a two-char sample, then text and selection are
-			// restored.
+			// restored. The positions need the handle, which Mono does not create on demand.
+			if (!IsHandleCreated) CreateHandle();
 			Text = "00";
 			Point p1 = GetPositionFromCharIndex(0);
 			Point p2 = GetPositionFromCharIndex(1);

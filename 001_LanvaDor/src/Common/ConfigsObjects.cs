@@ -20,8 +20,7 @@ namespace LanvaDor.Common {
 		public virtual void WriteTo(BinaryWriter writer) {}
 
 		/// <summary>
-		/// Disposing the reader here also closes the stream passed in, so callers should not reuse
-		/// that stream afterwards.
+		/// The reader leaves the stream passed in open, so callers may go on using it.
 		/// </summary>
 		public void ReadFrom(Stream stream) {
 			using (MyLib.AltClasses.AltBinaryReader reader = new MyLib.AltClasses.AltBinaryReader(stream, System.Text.Encoding.Unicode)) {

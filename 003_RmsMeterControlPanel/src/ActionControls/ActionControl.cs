@@ -132,6 +132,16 @@ namespace RmsMeterControlPanel.ActionControls
             }
         }
 
+        protected void SetStatus(string statusString)
+        {
+            SetStatus(statusString, null);
+        }
+
+        protected void SetStatus(StatusCategory category, string statusString)
+        {
+            SetStatus(category, statusString, null);
+        }
+
         public virtual void Begin()
         {
         }

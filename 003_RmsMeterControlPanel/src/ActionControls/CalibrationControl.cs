@@ -718,6 +718,12 @@ namespace RmsMeterControlPanel.ActionControls
         /// </summary>
         private enum ControlPageIdentifier { InputCalibrationEnter = 0x10, InputCalibrationStart, InputCalibrationLeave, AnalogOutSetTestState = 0x20, AnalogOutSetNormalMode }
 
+        /// <summary>
+        /// Pages of the device used by the calibration: the config, the control commands and the
+        /// calibration message (the status page).
+        /// </summary>
+        private enum PageIdentifier : ushort { Config = LanvaDor.Common.StandardPageNumbers.Config, Control = LanvaDor.Common.StandardPageNumbers.Control, Message = LanvaDor.Common.StandardPageNumbers.Status }
+
         private class InputCalibStep
         {
             public int Offset { get; set; }
@@ -926,7 +932,6 @@ namespace RmsMeterControlPanel.ActionControls
 
             byte[] checkConfigBytes1 = MeterHelper.ReadPage((ushort)PageIdentifier.Config, 0, 144, false);
             byte[] checkConfigBytes2 = MeterHelper.ReadPage((ushort)PageIdentifier.Config, 144, config.Length - 144, false);
-            MeterHelper.Close();
             if (!ListTools.Equals(configBytes1, 0, checkConfigBytes1, 0, configBytes1.Length) ||
                 !ListTools.Equals(configBytes2, 0, checkConfigBytes2, 0, configBytes2.Length))
             {

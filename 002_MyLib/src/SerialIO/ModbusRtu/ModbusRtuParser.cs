@@ -151,6 +151,7 @@ namespace MyLib.SerialIO.ModbusRtu
             this.PacketTypes.Add(new PacketType(typeof(WriteMultipleRegistersResponse)));
             this.PacketTypes.Add(new PacketType(typeof(ReadFileRecordResponse)));
             this.PacketTypes.Add(new PacketType(typeof(WriteFileRecordResponse)));
+            this.PacketTypes.Add(new PacketType(typeof(ErrorResponse)));
         }
 
         /// <summary>
