@@ -95,7 +95,7 @@ namespace LanvaDor.RmsConverter
         /// sign, so "4 .. -20" gives B=-20.
         /// </summary>
         static readonly Regex regexTwoInts = new Regex(
-            @" (?<A> -? \d+ ) \D+ (?<B> -? \d+ ) ",
+            @" (?<A> -? \d+ ) \D+? (?<B> -? \d+ ) ",
             RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
 
         /// <summary>
