@@ -77,6 +77,15 @@ namespace MyLib
 		}
 		private bool autoGroupsCount;
 		
+		/// <summary>
+		/// Length of the selected text; Mono's base property counts a line break more than once.
+		/// </summary>
+		public override int SelectionLength
+		{
+			get { return SelectedText.Length; }
+			set { base.SelectionLength = value; }
+		}
+		
 		public ReadOnlyCollection<byte> Data
 		{
 			get { return readOnlyData; }
@@ -439,8 +448,10 @@ namespace MyLib
 			lockTextChanged++;
 			
 			// Character width is measured from a two-char sample, then text and selection are
-			// restored. The positions need the handle, which Mono does not create on demand.
-			if (!IsHandleCreated) CreateHandle();
+			// restored. The positions need the handle, which Mono does not create on demand; one made
+			// here is destroyed again, since Mono would keep it away from the parent added later.
+			bool ownHandle = !IsHandleCreated;
+			if (ownHandle) CreateHandle();
 			Text = "00";
 			Point p1 = GetPositionFromCharIndex(0);
 			Point p2 = GetPositionFromCharIndex(1);
@@ -451,6 +462,7 @@ namespace MyLib
 			SelectionStart = selectionStart;
 			SelectionLength = selectionLength;
 			ScrollToCaret();
+			if (ownHandle) DestroyHandle();
 			
 			charWidth = p2.X - p1.X;
 		}

@@ -52,6 +52,12 @@ namespace RmsMeterControlPanel.Tests
             }
         }
 
+        // Offsets count a line break as one char; Windows' two-char break is added past the first line.
+        static int TextOffset(int offset)
+        {
+            return offset > 53 ? offset + Environment.NewLine.Length - 1 : offset;
+        }
+
         // '<' = Backspace, '>' = Delete; caret is a text offset in "12 34 " (1 = inside byte 0).
         [Theory]
         [InlineData("1234", 0, 0, ">", "34", 1)]      // Delete before a byte removes it
@@ -67,7 +73,10 @@ namespace RmsMeterControlPanel.Tests
         [InlineData("123456", 3, 3, "<", "1256", 1)]  // a selection is deleted whole
         [InlineData("123456", 1, 4, "7", "7056", 1)]  // a digit replaces a selection widened to bytes
         // 17 bytes: byte 16 starts the second line (line = 4 groups of 11 chars, 3 gaps of 3, newline).
-        [InlineData("000102030405060708090A0B0C0D0E0F10", -1, 0, "9", "000102030405060708090A0B0C0D0E0F19", 1)]
+        [InlineData("000102030405060708090A0B0C0D0E0F10", 55, 0, "9", "000102030405060708090A0B0C0D0E0F19", 1)]
+        // A selection over the line break (0E 0F | 10 11), and one over the whole text, edit only what they hold.
+        [InlineData("000102030405060708090A0B0C0D0E0F10111213", 48, 12, ">", "000102030405060708090A0B0C0D1213", 1)]
+        [InlineData("000102030405060708090A0B0C0D0E0F10", 0, 57, "A", "A0", 1)]
         public void EditKeysChangeDataByNibbleRules(string data, int caret, int selection, string keys, string expected, int changes)
         {
             using (var editor = new KeyedHexEditor())
@@ -75,8 +84,8 @@ namespace RmsMeterControlPanel.Tests
                 editor.SetData(Bytes(data));
                 int raised = 0;
                 editor.DataChanged += delegate { raised++; };
-                editor.SelectionStart = caret >= 0 ? caret : 53 + Environment.NewLine.Length + 1;
-                editor.SelectionLength = selection;
+                editor.SelectionStart = TextOffset(caret);
+                editor.SelectionLength = TextOffset(caret + selection) - TextOffset(caret);
 
                 editor.Type(keys);
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -290,6 +291,9 @@ namespace RmsMeterControlPanel.Tests
 
                 mode.Views.SelectedItem = "raw";
                 Assert.True(mode.Hex.Visible);
+                // The editor's window is on screen inside the config control, not left under a hidden parent.
+                Assert.True(mode.Control.RectangleToScreen(mode.Control.ClientRectangle)
+                    .Contains(mode.Hex.PointToScreen(Point.Empty)));
                 Assert.Equal(mode.Page.GetBytes(), mode.Hex.Data);
                 Assert.Equal(256, mode.Hex.Data.Count);
 
