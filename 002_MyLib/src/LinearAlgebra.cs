@@ -157,7 +157,9 @@ namespace MyLib
                 throw new ArgumentException();
             
             // Sizes 1 to 3 use closed formulas, which ends the recursion and avoids building
-            // minors for small matrices.
+            // minors for small matrices. The empty matrix, the minor of a 1x1 one, has determinant 1.
+            if (rank == 0)
+                return 1;
             if (rank == 1)
                 return M[0, 0];
             if (rank == 2)

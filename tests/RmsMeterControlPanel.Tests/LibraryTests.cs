@@ -47,6 +47,8 @@ namespace RmsMeterControlPanel.Tests
             Assert.Equal("0.25;0.5;0.75", Join(scale.Values));
             Assert.Equal(0f, scale.MinValue);
             Assert.Equal(1f, scale.MaxValue);
+            scale.CalcFixedGrid(2);
+            Assert.Equal("0.5", Join(scale.Values));
         }
 
         static ComboBox Combo(ConnectControl control, string name)

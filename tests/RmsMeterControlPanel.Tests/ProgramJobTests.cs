@@ -304,6 +304,13 @@ namespace RmsMeterControlPanel.Tests
                 Assert.Equal(1, mode.Page.NominalInputValueExp);
                 mode.Views.SelectedIndex = 0;
                 Assert.Equal(2, mode.Page.NominalInputValueExp);
+
+                // Записать takes the hex edits as they stand; under Mono the port then fails to open.
+                mode.Views.SelectedItem = "raw";
+                hex[7] = "03";
+                mode.Hex.Text = string.Join(" ", hex);
+                Record.Exception(() => Find<ToolStrip>(mode.Control, "toolStrip1").Items["writeToolStripButton"].PerformClick());
+                Assert.Equal(3, mode.Page.NominalInputValueExp);
             }
         }
 
@@ -334,12 +341,20 @@ namespace RmsMeterControlPanel.Tests
                     var mode = new ConfigMode(form);
                     mode.Page.ZeroOffset = -4321;
                     byte[] page = mode.Page.GetBytes();
+                    // An edit left in the hex editor is saved too.
+                    mode.Views.SelectedItem = "raw";
+                    page[7] = 2;
+                    mode.Hex.Text = string.Join(" ", page.Select(b => b.ToString("X2")));
                     mode.Call("SaveToFile", path);
                     byte[] sign = Encoding.ASCII.GetBytes("RmsConverter_v1.0_E854EL\0");
                     Assert.Equal(sign.Concat(page).ToArray(), File.ReadAllBytes(path));
 
+                    // Создать with the grid shown rebuilds the grid's items from the new values.
+                    mode.Views.SelectedIndex = 0;
+                    GridItem zero = mode.Item("Расчет", "Смещение нуля");
                     mode = new ConfigMode(form);
                     Assert.Equal(0, mode.Page.ZeroOffset);
+                    Assert.NotSame(zero, mode.Item("Расчет", "Смещение нуля"));
                     mode.Call("LoadFromFile", path);
                     Assert.Equal(page, mode.Page.GetBytes());
                     Assert.Equal("Открыт файл конфигурации Е854ЭЛ", Status(form, "mainActionStatusLabel").Text);

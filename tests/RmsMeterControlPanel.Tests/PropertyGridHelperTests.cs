@@ -102,6 +102,8 @@ namespace RmsMeterControlPanel.Tests
                 Assert.Equal("1.500", To("D", 1.5));
                 Assert.Equal("1.5", To("Plain", 1.5));
                 Assert.Equal("2.3", To("F", 2.26f));
+                // Without a context there is no attribute to read, so the plain text is given.
+                Assert.Equal("2.26", new AltSingleConverter().ConvertToString(2.26f));
             }
             finally
             {
@@ -161,6 +163,12 @@ namespace RmsMeterControlPanel.Tests
         [Fact]
         public void WrappedConverterShowsNamedPropertiesOfTheTarget()
         {
+            // A wrapper with no target yet shows only its own properties, and the converter,
+            // shared by the type, does not keep them for a wrapper that has one.
+            var empty = new InnerView();
+            Assert.Equal(new[] { "Title" }, TypeDescriptor.GetConverter(empty)
+                .GetProperties(null, empty, new Attribute[] { BrowsableAttribute.Yes }).Cast<PropertyDescriptor>().Select(p => p.Name));
+
             var view = new InnerView { Target = new Inner { A = 1, B = 2, C = 3 } };
             PropertyDescriptorCollection props = TypeDescriptor.GetConverter(view)
                 .GetProperties(null, view, new Attribute[] { BrowsableAttribute.Yes });

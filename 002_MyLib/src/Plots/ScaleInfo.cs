@@ -120,8 +120,9 @@ namespace MyLib.Plots
         {
             MinValue = 0.0f;
             MaxValue = 1.0f;
-            // values is not cleared here, so marks are appended to any earlier contents. Only
-            // interior marks are added, e.g. spanCount 4 gives 0.25, 0.5, 0.75.
+            // Earlier marks are replaced. Only interior marks are added, e.g. spanCount 4 gives
+            // 0.25, 0.5, 0.75.
+            values.Clear();
             if (values.Capacity < spanCount + 1)
                 values.Capacity = spanCount + 1;
             for (int i = 1; i < spanCount; i++)

@@ -239,10 +239,10 @@ namespace MyLib.SerialIO
 		private void ParseRecvBuffer()
 		{
 			int pos = 0;
-			bool needWait = false;
 			while (pos < recvBuffer.Count)
 			{
 				BinaryPacket pkt = null;
+				bool needWait = false;
 				foreach (BinaryPacketParser parser in parsersToRecv)
 				{
 					int shift;
@@ -547,7 +547,7 @@ namespace MyLib.SerialIO
         /// Действие этого метода аналогично одному из вызовов семейства методов Receive непосредственно после
         /// вызова Send.
         /// </summary>
-        /// <param name="sendPacket">Отсылаемый пакет. Отсылка производится синхронно, после неё
+        /// <param name="sendPacket">Отсылаемый пакет. Отсылка производится синхронно, перед ней
         /// накопленные ранее пакеты отбрасываются.</param>
         /// <param name="millisecondsRecvTimeout">Максимальный срок ожидания приема пакета в миллисекундах.</param>
         /// <param name="filter">Ссылка на функцию-фильтр, которая будет анализировать
@@ -565,6 +565,12 @@ namespace MyLib.SerialIO
             if (!isOpen)
                 throw new InvalidOperationException();
             byte[] bytes = sendPacket.GetBytes();
+            // Accumulated packets are discarded before the write because a reply can only arrive
+            // after the request; packets arriving between the write and the wait are still lost
+            // unless accumulation is on.
+            if (accumulateRecv)
+                lock (recvQueue)
+                    recvQueue.Clear();
             // Waits for any pending asynchronous Send so the request bytes do not interleave with
             // it on the stream.
             sendingEvent.WaitOne();
@@ -576,10 +582,7 @@ namespace MyLib.SerialIO
             {
                 sendingEvent.Set();
             }
-            // Accumulated packets are discarded because a reply can only arrive after the request;
-            // packets arriving between the write and the wait are still lost unless accumulation
-            // is on.
-            return Receive(millisecondsRecvTimeout, filter, true);
+            return Receive(millisecondsRecvTimeout, filter, false);
         }
 
         /// <summary>

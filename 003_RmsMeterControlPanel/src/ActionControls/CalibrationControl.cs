@@ -1364,7 +1364,8 @@ namespace RmsMeterControlPanel.ActionControls
         private void buttonCancel_Click(object sender, EventArgs e)
         {
             CancelAnalogCalibration();
-            SetStatus(StatusCategory.Error, "Ошибка связи при калибровке", null);
+            MeterHelper.Close();
+            SetStatus("Процесс калибровки прерван пользователем", null);
         }
 
         #endregion Analog Output Calibration

@@ -148,8 +148,10 @@ namespace RmsMeterControlPanel.ActionControls
 
 			cancelConfigMode = false;
 			// Applied after the flag is reset; with index -1 SelectedItem is null, so both editors
-			// are hidden.
+			// are hidden. Reselecting the same view keeps the grid as it was, so it is refreshed to
+			// show the new Config values.
 			SelectView(viewComboBox.SelectedItem);
+			if (editor == Editor.PropertyEditor) propertyEditor.Refresh();
 			saveToolStripButton.Enabled = deviceItemIndex != -1;
 			writeToolStripButton.Enabled = deviceItemIndex != -1;
 			viewToolStripLabel.Enabled = deviceItemIndex != -1;
@@ -269,12 +271,21 @@ namespace RmsMeterControlPanel.ActionControls
 		private void SaveToFile(string path)
 		{
 			if (deviceItemIndex == -1) throw new Exception();
+			// Edits in the hex editor are saved too; No in CommitConfigChanges keeps the user there
+			// and saves nothing.
+			if (!CommitConfigChanges()) return;
 			// FileMode.Create truncates an existing file; the signature is written first so
 			// LoadFromFile can recognise the format.
 			System.IO.FileStream f = System.IO.File.Open(path, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-			f.Write(devices[deviceItemIndex].FileSign, 0, devices[deviceItemIndex].FileSign.Length);
-			devices[deviceItemIndex].Config.WriteTo(f);
-			f.Close();
+			try
+			{
+				f.Write(devices[deviceItemIndex].FileSign, 0, devices[deviceItemIndex].FileSign.Length);
+				devices[deviceItemIndex].Config.WriteTo(f);
+			}
+			finally
+			{
+				f.Close();
+			}
 		}
 
 		private void openToolStripButton_Click(object sender, EventArgs e)
@@ -337,6 +348,8 @@ namespace RmsMeterControlPanel.ActionControls
 
 		private void writeToolStripButton_Click(object sender, EventArgs e)
 		{
+			// Edits in the hex editor are written too, as in SaveToFile.
+			if (!CommitConfigChanges()) return;
 			byte[] curData = devices[0].Config.GetBytes();
 
 			// The first 144 bytes go in one page write and the remainder at offset 144, mirroring

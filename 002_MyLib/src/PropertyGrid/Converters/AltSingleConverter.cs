@@ -30,10 +30,10 @@ namespace MyLib.PropertyGrid.Converters
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (destinationType == typeof(String))
+            if (destinationType == typeof(String) && context != null && context.PropertyDescriptor != null)
             {
-                // Reading the attribute requires a context with a PropertyDescriptor; value is
-                // unboxed as float.
+                // The attribute is read only when a context with a PropertyDescriptor is given;
+                // value is unboxed as float.
                 UFNumberFormatAttribute format = (UFNumberFormatAttribute)context.PropertyDescriptor.Attributes[typeof(UFNumberFormatAttribute)];
                 if (format != null)
                     return ((float)value).ToString(format.Format);

@@ -14,10 +14,12 @@ namespace MyLib.PropertyGrid.Converters
     public class WrappedObjectConverter : ExpandableObjectConverter
     {
         /// <summary>
-        /// The collection is cached after the first call, so later calls with different values or
-        /// attribute filters get the same properties.
+        /// The collection is cached for the wrapper type, target type and attribute filter it was
+        /// built for; a call that differs in any of them builds it anew.
         /// </summary>
         private PropertyDescriptorCollection properties;
+        private Type[] propertiesTypes;
+        private Attribute[] propertiesAttributes;
         
         #region Статический метод
 
@@ -34,7 +36,10 @@ namespace MyLib.PropertyGrid.Converters
         public override PropertyDescriptorCollection
             GetProperties(ITypeDescriptorContext context, Object value, Attribute[] attributes)
         {
-            if (this.properties != null)
+            object target = UnwrapComponent(value);
+            Type[] types = { value.GetType(), target != null ? target.GetType() : null };
+            if (this.properties != null && types.SequenceEqual(this.propertiesTypes)
+                && attributes.SequenceEqual(this.propertiesAttributes))
                 return this.properties;
 
             // Добавление обычных свойств выбранного типа.
@@ -65,10 +70,12 @@ namespace MyLib.PropertyGrid.Converters
             }
 
             // Content properties are included only when their names are listed by a
-            // WrappedPropertiesAttribute, either in the filter attributes or on the object.
-            foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(UnwrapComponent(value)))
-                if (sourcePropertyNames.Contains(property.Name))
-                    tempProperties.Add(new WrappedPropertyDescriptor(property, UnwrapComponent, typeof(WrappedObjectView)));
+            // WrappedPropertiesAttribute, either in the filter attributes or on the object. A
+            // wrapper without a target shows only its own properties.
+            if (target != null)
+                foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(target))
+                    if (sourcePropertyNames.Contains(property.Name))
+                        tempProperties.Add(new WrappedPropertyDescriptor(property, UnwrapComponent, typeof(WrappedObjectView)));
 
             // Определение порядка свойств в панели.
 
@@ -76,6 +83,8 @@ namespace MyLib.PropertyGrid.Converters
 
             // The collection is created read-only, since it is cached and shared.
             this.properties = new PropertyDescriptorCollection(tempProperties.ToArray(), true);
+            this.propertiesTypes = types;
+            this.propertiesAttributes = attributes;
             return this.properties;            
         }
     }
