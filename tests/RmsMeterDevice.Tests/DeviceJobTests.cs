@@ -11,7 +11,7 @@ using Xunit;
 namespace RmsMeterDevice.Tests
 {
 	/// <summary>
-	/// Each test replays one device job's own sequence from its handler in 003_RmsMeterControlPanel
+	/// Each test replays one device job's own sequence from its handler in RmsMeterControlPanel
 	/// against the stand-in.
 	/// </summary>
 	public class DeviceJobTests : IClassFixture<DeviceFixture>
