@@ -38,9 +38,7 @@ namespace MyLib
 		}
 		public static DialogResult ShowQuestion(string text, MessageBoxButtons buttons)
 		{
-			// The cast selects the owner overload and keeps the call from resolving back to this
-			// one.
-			return ShowQuestion((IWin32Window)null, text, buttons);
+			return ShowQuestion(null, text, buttons);
 		}
 	}
 }

@@ -66,8 +66,8 @@ namespace MyLib
                 // After this loop the diagonal element is taken as 1; it is not rewritten, and
                 // later steps never read it.
                 double thisMultiplier = thisLine[col];
-                for (int row = col + 1; row <= rank; row++)
-                    thisLine[row] /= thisMultiplier;
+                for (int j = col + 1; j <= rank; j++)
+                    thisLine[j] /= thisMultiplier;
                 
                 // Исключить col-ю неизвестную.
                 
@@ -139,10 +139,10 @@ namespace MyLib
             for (int i = 0, sign_i = 1; i < rank; i++, sign_i = -sign_i)
                 for (int j = 0, sign_ij = sign_i; j < rank; j++, sign_ij = -sign_ij)
                 {
-                    double result_examinee = determinant_inverse * Determinant(MinorSquareMatrix(M, i, j));
+                    double scaledMinor = determinant_inverse * Determinant(MinorSquareMatrix(M, i, j));
                     // The result is stored transposed at [j, i], since the inverse is the adjugate
                     // (transposed cofactors) divided by the determinant.
-                    result[j, i] = sign_ij > 0 ? result_examinee : -result_examinee;
+                    result[j, i] = sign_ij > 0 ? scaledMinor : -scaledMinor;
                 }
             return result;
         }

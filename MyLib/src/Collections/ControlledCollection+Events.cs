@@ -43,7 +43,7 @@ namespace MyLib.Collections
 			EventHandler<CollectionChangedEventArgs<T>> changed = Changed;
 			// For an insert the Changed argument carries default(T), since no previous item exists
 			// at that index.
-			CollectionChangedEventArgs<T> changArgs = changed != null ?
+			CollectionChangedEventArgs<T> changedArgs = changed != null ?
 				new CollectionChangedEventArgs<T>(ChangeAction.Insert, index, default(T)) :
 				null;
 
@@ -53,7 +53,7 @@ namespace MyLib.Collections
 
 			if (changed != null)
 			{
-				changed(this, changArgs);
+				changed(this, changedArgs);
 			}
 		}
 
@@ -78,13 +78,13 @@ namespace MyLib.Collections
 			EventHandler<CollectionChangedEventArgs<T>> changed = Changed;
 			// The replaced item is read here, before base.SetItem overwrites it, so Changed
 			// reports the old value.
-			var changArgs = changed != null ? new CollectionChangedEventArgs<T>(ChangeAction.Set, index, this[index]) : null;
+			var changedArgs = changed != null ? new CollectionChangedEventArgs<T>(ChangeAction.Set, index, this[index]) : null;
 
 			base.SetItem(index, item);
 
 			if (changed != null)
 			{
-				changed(this, changArgs);
+				changed(this, changedArgs);
 			}
 		}
 
@@ -110,13 +110,13 @@ namespace MyLib.Collections
 			EventHandler<CollectionChangedEventArgs<T>> changed = Changed;
 			// The item is captured before removal; after base.RemoveItem the index may point to a
 			// different item or be out of range.
-			CollectionChangedEventArgs<T> changArgs = changed != null ? new CollectionChangedEventArgs<T>(ChangeAction.Remove, index, this[index]) : null;
+			CollectionChangedEventArgs<T> changedArgs = changed != null ? new CollectionChangedEventArgs<T>(ChangeAction.Remove, index, this[index]) : null;
 
 			base.RemoveItem(index);
 
 			if (changed != null)
 			{
-				changed(this, changArgs);
+				changed(this, changedArgs);
 			}
 		}
 		

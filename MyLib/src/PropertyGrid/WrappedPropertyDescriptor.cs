@@ -97,9 +97,9 @@ namespace MyLib.PropertyGrid
 
             // Добавление атрибутов копируемого свойства.
 
-            PropertyInfo iProp = copyAttribute.ClassType.GetProperty(copyAttribute.PropertyName,
+            PropertyInfo sourceProperty = copyAttribute.ClassType.GetProperty(copyAttribute.PropertyName,
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-            foreach (object customAttribute in iProp.GetCustomAttributes(true))
+            foreach (object customAttribute in sourceProperty.GetCustomAttributes(true))
             {
                 Attribute attribute = customAttribute as Attribute;
                 if (attribute != null)

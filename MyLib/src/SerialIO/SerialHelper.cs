@@ -109,7 +109,7 @@ namespace MyLib.SerialIO
             }
         }
 
-		EventHandler<ReceivedEventArgs> c;
+		EventHandler<ReceivedEventArgs> receivedHandler;
         /// <summary>
         /// Происходит, когда завершен прием пакета.
         /// </summary>
@@ -117,27 +117,27 @@ namespace MyLib.SerialIO
 		{
 			add
 			{
-				EventHandler<ReceivedEventArgs> received = c;
+				EventHandler<ReceivedEventArgs> received = receivedHandler;
 				EventHandler<ReceivedEventArgs> assumed;
-				// Lock-free add: if another thread changed c in the meantime, CompareExchange
+				// Lock-free add: if another thread changed receivedHandler in the meantime, CompareExchange
 				// returns the new value and the loop combines again against that value.
 				do
 				{
 					assumed = received;
 					EventHandler<ReceivedEventArgs> newValue = (EventHandler<ReceivedEventArgs>)Delegate.Combine(assumed, value);
-					received = Interlocked.CompareExchange(ref c, newValue, assumed);
+					received = Interlocked.CompareExchange(ref receivedHandler, newValue, assumed);
 				}
 				while (received != assumed);
 			}
 			remove
 			{
-				EventHandler<ReceivedEventArgs> received = c;
+				EventHandler<ReceivedEventArgs> received = receivedHandler;
 				EventHandler<ReceivedEventArgs> assumed;
 				do
 				{
 					assumed = received;
 					EventHandler<ReceivedEventArgs> newValue = (EventHandler<ReceivedEventArgs>)Delegate.Remove(assumed, value);
-					received = Interlocked.CompareExchange(ref c, newValue, assumed);
+					received = Interlocked.CompareExchange(ref receivedHandler, newValue, assumed);
 				}
 				while (received != assumed);
 			}
@@ -203,13 +203,13 @@ namespace MyLib.SerialIO
 					port.DataReceived -= new SerialDataReceivedEventHandler(port_DataReceived);
 				}
 				catch { }
-				bool closed = true;
+				bool portOpen = true;
 				try
 				{
-					closed = port.IsOpen;
+					portOpen = port.IsOpen;
 				}
 				catch { }
-				if (closed)
+				if (portOpen)
 				{
 					try
 					{
@@ -295,7 +295,7 @@ namespace MyLib.SerialIO
 			{
 				// The delegate is copied to a local so that concurrent add or remove cannot make
 				// it null between the check and the call.
-				EventHandler<ReceivedEventArgs> invokeHandler = c;
+				EventHandler<ReceivedEventArgs> invokeHandler = receivedHandler;
 				if (invokeHandler != null)
 				{
 					// Errors from the invoker are swallowed so a failing handler cannot break
@@ -402,9 +402,9 @@ namespace MyLib.SerialIO
 						// Wait releases the lock so the receive thread can enqueue. false means
 						// the timeout ran out, and the queue is still filtered once more before
 						// null is returned.
-						bool r = Monitor.Wait(recvQueue, delta);
+						bool pulsed = Monitor.Wait(recvQueue, delta);
 						BinaryPacket p = FilterRecvQueue(filter);
-						if (!r || p != null)
+						if (!pulsed || p != null)
 							return p;
                         // A pulse whose packets all failed the filter continues the wait with only
                         // the remaining time, e.g. 1000 ms timeout, 300 ms used, wait 700 ms more.
@@ -449,7 +449,7 @@ namespace MyLib.SerialIO
             return true;
         }
 
-		System.EventHandler d;
+		System.EventHandler sendedHandler;
         /// <summary>
         /// Происходит после завершения асинхронной отправки пакета.
         /// Пользователь может использовать это событие если необходимо выяснить момент фактической отправки
@@ -459,25 +459,25 @@ namespace MyLib.SerialIO
 		{
 			add
 			{
-				EventHandler sended = d;
+				EventHandler sended = sendedHandler;
 				EventHandler assumed;
 				do
 				{
 					assumed = sended;
 					EventHandler newDelegate = (EventHandler)Delegate.Combine(assumed, value);
-					sended = System.Threading.Interlocked.CompareExchange(ref d, newDelegate, assumed);
+					sended = System.Threading.Interlocked.CompareExchange(ref sendedHandler, newDelegate, assumed);
 				}
 				while (sended != assumed);
 			}
 			remove
 			{
-				EventHandler sended = d;
+				EventHandler sended = sendedHandler;
 				EventHandler assumed;
 				do
 				{
 					assumed = sended;
-					EventHandler oldDelegate = (EventHandler)Delegate.Remove(assumed, value);
-					sended = System.Threading.Interlocked.CompareExchange(ref d, oldDelegate, assumed);
+					EventHandler newDelegate = (EventHandler)Delegate.Remove(assumed, value);
+					sended = System.Threading.Interlocked.CompareExchange(ref sendedHandler, newDelegate, assumed);
 				}
 				while (sended != assumed);
 			}
@@ -504,7 +504,7 @@ namespace MyLib.SerialIO
                 // Если имеются клиенты, присоединившиеся к потоку событий об успешной отправке пакетов:
                 if (asyncInvoker != null)
                 {
-                    EventHandler invokeHandler = d;
+                    EventHandler invokeHandler = sendedHandler;
                     if (invokeHandler != null)
                         asyncInvoker(invokeHandler, this, EventArgs.Empty);
                 }

@@ -13,8 +13,8 @@ namespace MyLib.PropertyGrid.Converters
         public override bool GetStandardValuesSupported(ITypeDescriptorContext context)
         {
             // The standard value list is offered only for properties that carry the attribute.
-            Object obj = context.PropertyDescriptor.Attributes[typeof(StandardStringValuesAttribute)];
-            if (obj != null)
+            Object attribute = context.PropertyDescriptor.Attributes[typeof(StandardStringValuesAttribute)];
+            if (attribute != null)
                 return true;
             return base.GetStandardValuesSupported(context);
         }
@@ -22,9 +22,9 @@ namespace MyLib.PropertyGrid.Converters
 
         public override bool GetStandardValuesExclusive(ITypeDescriptorContext context)
         {
-            Object obj = context.PropertyDescriptor.Attributes[typeof(StandardStringValuesAttribute)];
+            Object attribute = context.PropertyDescriptor.Attributes[typeof(StandardStringValuesAttribute)];
             // Values outside the list stay allowed, so the user can type any text.
-            if (obj != null)
+            if (attribute != null)
                 return false;
             // Without the attribute this falls back to GetStandardValuesSupported, not
             // GetStandardValuesExclusive.

@@ -71,16 +71,16 @@ namespace MyLib.SerialIO.ModbusRtu
             if (!ModbusRtuPacketBase.TryParse(bytes, ref startIndex, ref length, target))
                 return false;
 
-            GenericReadRequest tempTarget = target as GenericReadRequest;
-            if (tempTarget == null)
+            GenericReadRequest packet = target as GenericReadRequest;
+            if (packet == null)
                 return false;
 
-            if (tempTarget.FunctionCode != tempTarget.ProperFunctionCode)
+            if (packet.FunctionCode != packet.ProperFunctionCode)
                 return false;
 
-            tempTarget.StartingAddress = (ushort)((bytes[startIndex] << 8) + bytes[startIndex + 1]);
+            packet.StartingAddress = (ushort)((bytes[startIndex] << 8) + bytes[startIndex + 1]);
 
-            tempTarget.Quantity = (ushort)((bytes[startIndex + 2] << 8) + bytes[startIndex + 3]);
+            packet.Quantity = (ushort)((bytes[startIndex + 2] << 8) + bytes[startIndex + 3]);
 
             return true;
         }

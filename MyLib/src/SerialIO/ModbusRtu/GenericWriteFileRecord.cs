@@ -33,7 +33,7 @@ namespace MyLib.SerialIO.ModbusRtu
 			int startIndex = this.HeaderLength;
 			// Reserves the byte-count position, which is written after the segments once the total
 			// is known.
-			int fieldLength = startIndex++;
+			int countIndex = startIndex++;
 			int totalLength = 0;
 			foreach (FileSegment segment in segments)
 			{
@@ -52,7 +52,7 @@ namespace MyLib.SerialIO.ModbusRtu
 				}
 			}
 			// The length field is one byte; totals above 255 are truncated.
-			bytes[fieldLength] = (byte)totalLength;
+			bytes[countIndex] = (byte)totalLength;
 
 			FunctionCode = 0x15;
 			base.FillBytes(bytes);

@@ -61,23 +61,23 @@ namespace MyLib.SerialIO.ModbusRtu
                         paramTypes[i] = e.NewItem.Parameters[i].GetType();
                     }
 
-                    MethodInfo lenParser, baseParser;
+                    MethodInfo parseLengthMethod, parseMethod;
                     // The custom binder returns the first candidate, so a TryParse or
                     // TryParseLength declared on a derived class hides the one on its base.
-                    lenParser = e.NewItem.Type.GetMethod("TryParseLength", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy,
+                    parseLengthMethod = e.NewItem.Type.GetMethod("TryParseLength", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy,
                         TryParseDelegateBinder.Default, new[] { typeof(IList<byte>), typeof(int), typeof(int) }, null);
-                    baseParser = e.NewItem.Type.GetMethod("TryParse", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy,
+                    parseMethod = e.NewItem.Type.GetMethod("TryParse", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy,
                         TryParseDelegateBinder.Default, new[] { typeof(IList<byte>), typeof(int), typeof(int), typeof(ModbusRtuPacketBase) }, null);
 
-                    PacketParser temp = new PacketParser();
-                    temp.Constructor = e.NewItem.Type.GetConstructor(paramTypes);
+                    PacketParser packetParser = new PacketParser();
+                    packetParser.Constructor = e.NewItem.Type.GetConstructor(paramTypes);
                     // Builds a template now so a packet object is ready to fill during parsing;
                     // this also proves early that the constructor works.
-                    temp.Template = (ModbusRtuPacketBase)temp.Constructor.Invoke(e.NewItem.Parameters);
-                    temp.LengthParser = (TryParseLengthDelegate)Delegate.CreateDelegate(typeof(TryParseLengthDelegate), lenParser);
-                    temp.Parser = (TryParseDelegate)Delegate.CreateDelegate(typeof(TryParseDelegate), baseParser);
+                    packetParser.Template = (ModbusRtuPacketBase)packetParser.Constructor.Invoke(e.NewItem.Parameters);
+                    packetParser.LengthParser = (TryParseLengthDelegate)Delegate.CreateDelegate(typeof(TryParseLengthDelegate), parseLengthMethod);
+                    packetParser.Parser = (TryParseDelegate)Delegate.CreateDelegate(typeof(TryParseDelegate), parseMethod);
 
-                    this.parsers.Insert(e.Index, temp);
+                    this.parsers.Insert(e.Index, packetParser);
                     break;
 
                 // Replacing an item in place is refused; remove and insert instead.

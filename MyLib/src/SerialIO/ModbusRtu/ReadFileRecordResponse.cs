@@ -101,19 +101,19 @@ namespace MyLib.SerialIO.ModbusRtu
             if (parsedTarget.FunctionCode != 0x14)
                 return false;
 
-            int byteInSegmentCount = bytes[startIndex++];
+            int remainingByteCount = bytes[startIndex++];
             parsedTarget.segments.Clear();
-            while (byteInSegmentCount > 0)
+            while (remainingByteCount > 0)
             {
                 // Adding 1 back for the length byte itself gives the segment's full size, which
                 // must be even because the values are 16-bit.
                 int byteInCurrentSegmentCount = 1 + bytes[startIndex++];
                 if (byteInCurrentSegmentCount % 2 != 0)
                     return false;
-                byteInSegmentCount -= byteInCurrentSegmentCount;
+                remainingByteCount -= byteInCurrentSegmentCount;
                 // A segment that runs past the declared total fails the parse rather than reading
                 // on.
-                if (byteInSegmentCount < 0)
+                if (remainingByteCount < 0)
                     return false;
                 if (bytes[startIndex++] != 6)
                     return false;

@@ -28,23 +28,23 @@ namespace MyLib.SerialIO.ModbusRtu
 			// Full bytes first; the first coil of each group goes into bit 0.
 			for (int i = 0; i < coilStatuses.Count / 8; i++)
 			{
-				int num = 0;
+				int bits = 0;
 				for (int j = 0; j < 8; j++)
 				{
-					if (coilStatuses[i * 8 + j]) num |= 1 << j;
+					if (coilStatuses[i * 8 + j]) bits |= 1 << j;
 				}
-				bytes[index++] = (byte)num;
+				bytes[index++] = (byte)bits;
 			}
 			if (coilStatuses.Count % 8 > 0)
 			{
-				int num = 0;
+				int bits = 0;
 				for (int i = 0; i < coilStatuses.Count % 8; i++)
 				{
 					// Masking with ~0x07 gives the index of the first coil left over after the
 					// full bytes; for example 10 coils start the tail at 8.
-					if (coilStatuses[(coilStatuses.Count & ~0x07) + i]) num |= 1 << i;
+					if (coilStatuses[(coilStatuses.Count & ~0x07) + i]) bits |= 1 << i;
 				}
-				bytes[index] = (byte)num;
+				bytes[index] = (byte)bits;
 			}
 			FunctionCode = 0x0f;
 			base.FillBytes(bytes);
@@ -78,20 +78,20 @@ namespace MyLib.SerialIO.ModbusRtu
 			packet.coilStatuses.Capacity = coilsNumber;
 			for (int i = 0; i < coilsNumber / 8; i++)
 			{
-				int num = bytes[startIndex++];
+				int bits = bytes[startIndex++];
 				for (int j = 0; j < 8; j++)
 				{
-					packet.coilStatuses.Add((num & 0x01) > 0);
-					num >>= 1;
+					packet.coilStatuses.Add((bits & 0x01) > 0);
+					bits >>= 1;
 				}
 			}
 			if (coilsNumber % 8 > 0)
 			{
-				int num = bytes[startIndex];
+				int bits = bytes[startIndex];
 				for (int i = 0; i < coilsNumber % 8; i++)
 				{
-					packet.coilStatuses.Add((num & 0x01) > 0);
-					num >>= 1;
+					packet.coilStatuses.Add((bits & 0x01) > 0);
+					bits >>= 1;
 				}
 			}
 			return true;
