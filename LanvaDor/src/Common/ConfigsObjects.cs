@@ -152,7 +152,7 @@ namespace LanvaDor.RmsConverter {
 		/// Shared by all instances because the layout does not depend on field values. Concurrent
 		/// first calls may each compute it, but they store the same number.
 		/// </summary>
-		private static volatile int length = -1;
+		private static volatile int cachedLength = -1;
 
 		/// <summary>
 		/// Measured by serialising once rather than summed by hand, so the value stays correct when
@@ -160,12 +160,12 @@ namespace LanvaDor.RmsConverter {
 		/// </summary>
 		public override int Length {
 			get {
-				int res = length;
+				int res = cachedLength;
 				if (res == -1) {
 					MemoryStream ms = new MemoryStream();
 					WriteTo(ms);
 					res = (int)ms.Length;
-					length = res;
+					cachedLength = res;
 					ms.Close();
 				}
 				return res;
@@ -377,12 +377,10 @@ namespace LanvaDor.RmsConverter {
 			// Writes the full fixed-size array regardless of FreqNormalizationCoeffsLen, so the
 			// block size stays constant.
 			foreach (float coeff in FreqNormalizationCoeffs) {
-				float data = coeff;
-				writer.Write(data);
+				writer.Write(coeff);
 			}
 			foreach (float coeff in RmsNormalizationCoeffs) {
-				float data = coeff;
-				writer.Write(data);
+				writer.Write(coeff);
 			}
 
 			foreach (SerialIOSettings entry in SerialIO)

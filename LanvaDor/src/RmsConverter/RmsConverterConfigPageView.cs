@@ -153,7 +153,7 @@ namespace LanvaDor.RmsConverter
             return((byte)((value < 255)? value: 255));
         }
 
-        static int Arrange(int value, int min, int max)
+        static int Clamp(int value, int min, int max)
         {
             // Clamps into [min, max]. Callers pass the coefficient array length as max, so the
             // stored length never exceeds the array.
@@ -208,7 +208,7 @@ namespace LanvaDor.RmsConverter
             {
                 // Anything 1 or below becomes 1 and anything above becomes 2, so at least one
                 // serial port always remains.
-                this.Source.SerialIOCount = (byte)((value <= 1) ? 1 : 2);
+                this.Source.SerialIOCount = (byte)((value <= 1) ? 1 : RmsConverterConfigPage.SerialIOMaxCount);
             }
         }
 
@@ -217,14 +217,14 @@ namespace LanvaDor.RmsConverter
         {
             get { return this.Source.AnalogOutsCount; }
             // Values above 2 clamp to 2. Zero is allowed.
-            set { this.Source.AnalogOutsCount = (byte)((value >= 2) ? 2 : value); }
+            set { this.Source.AnalogOutsCount = (byte)((value >= RmsConverterConfigPage.AnalogOutsMaxCount) ? RmsConverterConfigPage.AnalogOutsMaxCount : value); }
         }
 
         [Description("Количество дискретных выходов общего назначения. Допустимые значения: от 0 до 2."), Category(CATEGORY_HARDWARE), Order(2), DisplayName("Дискр. выходов"), Browsable(true)]
         public byte DiscreteOutsCount
         {
             get { return this.Source.DiscreteOutsCount; }
-            set { this.Source.DiscreteOutsCount = (byte)((value >= 2) ? 2 : value); }
+            set { this.Source.DiscreteOutsCount = (byte)((value >= RmsConverterConfigPage.DiscreteOutsMaxCount) ? RmsConverterConfigPage.DiscreteOutsMaxCount : value); }
         }
 
         #endregion
@@ -499,14 +499,14 @@ namespace LanvaDor.RmsConverter
             get { return Source.FreqNormalizationCoeffsLen; }
             // The lower bound is 2 and the upper bound is the coefficient array length, not a
             // fixed number.
-            set { Source.FreqNormalizationCoeffsLen = (byte)Arrange(value, 2, Source.FreqNormalizationCoeffs.Length); }
+            set { Source.FreqNormalizationCoeffsLen = (byte)Clamp(value, 2, Source.FreqNormalizationCoeffs.Length); }
         }
 
         [Description("Длина части полинома нормализации средневкадратичного значения, используемая для расчета нормального среднеквадратичного значения. Диапазон допустимых значений: 2..6."), Category(CATEGORY_CALCULATION), Order(5), DisplayName("Длина ПНС"), Browsable(true)]
         public byte RmsNormalizationCoeffsLen
         {
             get { return Source.RmsNormalizationCoeffsLen; }
-            set { Source.RmsNormalizationCoeffsLen = (byte)Arrange(value, 2, Source.RmsNormalizationCoeffs.Length); }
+            set { Source.RmsNormalizationCoeffsLen = (byte)Clamp(value, 2, Source.RmsNormalizationCoeffs.Length); }
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace LanvaDor.RmsConverter
             class BaudrateConverter: UInt32Converter
             {
                 const string
-                    nullValueText = "0 (отключение)";
+                    zeroValueText = "0 (отключение)";
 
                 public override bool GetStandardValuesSupported(ITypeDescriptorContext context)
                 {
@@ -599,7 +599,7 @@ namespace LanvaDor.RmsConverter
                 {
                     // Only the value 0 gets the special text; all other values use the normal uint
                     // conversion.
-                    if ((uint)value == 0 && destinationType == typeof(string)) return nullValueText;
+                    if ((uint)value == 0 && destinationType == typeof(string)) return zeroValueText;
                     return base.ConvertTo(context, culture, value, destinationType);
                 }
 
@@ -607,10 +607,9 @@ namespace LanvaDor.RmsConverter
                 {
                     if (value is string)
                     {
-                        string s = (string)value;
-                        // Must match nullValueText exactly. Any other text falls through to
+                        // Must match zeroValueText exactly. Any other text falls through to
                         // ordinary uint parsing.
-                        if (s == nullValueText) return (uint)0;
+                        if ((string)value == zeroValueText) return (uint)0;
                     }
                     return base.ConvertFrom(context, culture, value);
                 }
@@ -784,13 +783,13 @@ namespace LanvaDor.RmsConverter
 
                     // Both ends are parsed from the first two numbers found in the text, so "50%
                     // .. 100%" gives 50 and 100.
-                    uint val1 = FloatToUFixed(StringToDouble(m.Groups["A"].Value) / 100, 31, uint.MaxValue);
-                    uint val2 = FloatToUFixed(StringToDouble(m.Groups["B"].Value) / 100, 31, uint.MaxValue);
+                    uint minFactor = FloatToUFixed(StringToDouble(m.Groups["A"].Value) / 100, 31, uint.MaxValue);
+                    uint maxFactor = FloatToUFixed(StringToDouble(m.Groups["B"].Value) / 100, 31, uint.MaxValue);
                     // Requires min < max in the stored form. Both fields are written only after
                     // this check passes, so a rejected input changes neither.
-                    if (val1 >= val2) throw new ArgumentException();
-                    Source.InputMinFactor = val1;
-                    Source.InputMaxFactor = val2;
+                    if (minFactor >= maxFactor) throw new ArgumentException();
+                    Source.InputMinFactor = minFactor;
+                    Source.InputMaxFactor = maxFactor;
                 }
             }
 
@@ -813,12 +812,12 @@ namespace LanvaDor.RmsConverter
 
                     // short.Parse throws OverflowException for numbers outside the short range,
                     // which the grid reports as an invalid value.
-                    short val1 = short.Parse(m.Groups["A"].Value, NumberStyles.AllowLeadingSign);
-                    short val2 = short.Parse(m.Groups["B"].Value, NumberStyles.AllowLeadingSign);
+                    short minValue = short.Parse(m.Groups["A"].Value, NumberStyles.AllowLeadingSign);
+                    short maxValue = short.Parse(m.Groups["B"].Value, NumberStyles.AllowLeadingSign);
                     // Min must be strictly below max. Neither field changes on failure.
-                    if (val1 >= val2) throw new ArgumentException();
-                    Source.OutputMinValue = val1;
-                    Source.OutputMaxValue = val2;
+                    if (minValue >= maxValue) throw new ArgumentException();
+                    Source.OutputMinValue = minValue;
+                    Source.OutputMaxValue = maxValue;
                 }
             }
 
@@ -838,11 +837,11 @@ namespace LanvaDor.RmsConverter
                     Match m = regexTwoInts.Match(value);
                     if (!m.Success) throw new ArgumentException();
 
-                    short val1 = short.Parse(m.Groups["A"].Value, NumberStyles.AllowLeadingSign);
-                    short val2 = short.Parse(m.Groups["B"].Value, NumberStyles.AllowLeadingSign);
-                    if (val1 >= val2) throw new ArgumentException();
-                    Source.NominalMinValue = val1;
-                    Source.NominalMaxValue = val2;
+                    short minValue = short.Parse(m.Groups["A"].Value, NumberStyles.AllowLeadingSign);
+                    short maxValue = short.Parse(m.Groups["B"].Value, NumberStyles.AllowLeadingSign);
+                    if (minValue >= maxValue) throw new ArgumentException();
+                    Source.NominalMinValue = minValue;
+                    Source.NominalMaxValue = maxValue;
                 }
             }
 
@@ -963,12 +962,12 @@ namespace LanvaDor.RmsConverter
                     // This gives level up to about 200% and delta just under 100%. For example,
                     // "100 ± 2.5" stores Level 32768 and RangeDelta about 1638.
                     uint
-                        val1 = FloatToUFixed(StringToDouble(m.Groups["A"].Value) / 100, 15, ushort.MaxValue),
-                        val2 = m.Groups["B"].Success ? FloatToUFixed(StringToDouble(m.Groups["B"].Value) / 100, 16, ushort.MaxValue) : 0;
+                        level = FloatToUFixed(StringToDouble(m.Groups["A"].Value) / 100, 15, ushort.MaxValue),
+                        rangeDelta = m.Groups["B"].Success ? FloatToUFixed(StringToDouble(m.Groups["B"].Value) / 100, 16, ushort.MaxValue) : 0;
                     // Entering a single number stores delta 0, which switches the output back to
                     // level mode.
-                    Source.Level = (ushort)val1;
-                    Source.RangeDelta = (ushort)val2;
+                    Source.Level = (ushort)level;
+                    Source.RangeDelta = (ushort)rangeDelta;
                 }
             }
 
