@@ -120,8 +120,8 @@ namespace RmsMeterControlPanel
         
         private void modeMenuItem_Click(object sender, EventArgs e)
         {
-            Action ca = actions.Where(a => a.MenuItem == (ToolStripMenuItem)sender).First();
-            if (ca == currentAction) return;
+            Action selectedAction = actions.Where(a => a.MenuItem == (ToolStripMenuItem)sender).First();
+            if (selectedAction == currentAction) return;
 
             if (currentAction != null)
             {
@@ -140,7 +140,7 @@ namespace RmsMeterControlPanel
             mainActionStatusLabel.Text  = null;
             mainProgressBar.Visible     = false;
 
-            currentAction = ca;
+            currentAction = selectedAction;
             Text = "RMS meter - Панель управления - " + currentAction.Control.ActionName;
 
             // The new mode is subscribed before Begin so status raised while it starts is shown.

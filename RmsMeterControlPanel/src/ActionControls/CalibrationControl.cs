@@ -66,13 +66,13 @@ namespace RmsMeterControlPanel.ActionControls
         private InputCalibStatus inputCalibStatus;
         private LanvaDor.RmsConverter.RmsConverterConfigPage config = new LanvaDor.RmsConverter.RmsConverterConfigPage();
         private List<InputCalibStep> inputCalibSteps = new List<InputCalibStep>();
-        private LanvaDor.RmsConverter.RmsConverterConfigPage config2 = new LanvaDor.RmsConverter.RmsConverterConfigPage();
+        private LanvaDor.RmsConverter.RmsConverterConfigPage analogOutConfig = new LanvaDor.RmsConverter.RmsConverterConfigPage();
         /// <summary>
         /// The first two entries are fixed test fill factors, 40% and 60% of full scale. The last
         /// two are computed in step 3 from the line through the first two.
         /// </summary>
-        private double[] analogIns = new double[] { 0.4, 0.6, 0, 0 };
-        private double[] analogOuts = new double[4];
+        private double[] testFillFactors = new double[] { 0.4, 0.6, 0, 0 };
+        private double[] measuredOutputs = new double[4];
 
         private Label label3;
         private ComboBox comboBoxValue;
@@ -737,7 +737,7 @@ namespace RmsMeterControlPanel.ActionControls
 
         private void LeaveInputCalibration()
         {
-            byte[] bytes = new byte[] { 0x12, 0x00 };
+            byte[] bytes = new byte[] { (byte)ControlPageIdentifier.InputCalibrationLeave, 0x00 };
             MeterHelper.WritePage((ushort)PageIdentifier.Control, bytes, false);
             MeterHelper.Close();
 
@@ -780,7 +780,7 @@ namespace RmsMeterControlPanel.ActionControls
 
             // Command 0x10 puts the device into input-calibration mode. 0x11 starts a step and
             // 0x12 leaves the mode; these match ControlPageIdentifier.
-            byte[] bytes = new byte[] { 0x10, 0x00 };
+            byte[] bytes = new byte[] { (byte)ControlPageIdentifier.InputCalibrationEnter, 0x00 };
             if (MeterHelper.WritePage((ushort)PageIdentifier.Control, bytes, false) == false)
             {
                 MeterHelper.Close();
@@ -808,11 +808,11 @@ namespace RmsMeterControlPanel.ActionControls
                 SetStatus(StatusCategory.Warning, "Параметры шага калибровки заданы неверно", null);
                 return;
             }
-            int intDuration = (int)(duration * 1000);
+            int durationMs = (int)(duration * 1000);
             // The duration is sent in milliseconds as a little-endian 16-bit value after command
             // 0x11. The 60 s limit gives 60000, which still fits in 16 bits. For example, 0.5 s
             // gives 500, or bytes F4 01.
-            byte[] bytes = new byte[] { 0x11, (byte)intDuration, (byte)(intDuration >> 8), 0x00 };
+            byte[] bytes = new byte[] { (byte)ControlPageIdentifier.InputCalibrationStart, (byte)durationMs, (byte)(durationMs >> 8), 0x00 };
             if (!MeterHelper.WritePage((ushort)PageIdentifier.Control, bytes, false))
             {
                 SetStatus(StatusCategory.Error, "Ошибка при инициализации шага калибровки", null);
@@ -828,7 +828,7 @@ namespace RmsMeterControlPanel.ActionControls
 
             // The first poll happens only after the measurement window has elapsed. After that,
             // the timer keeps polling at the same interval while the device reports it is busy.
-            timerInputCalib.Interval = intDuration;
+            timerInputCalib.Interval = durationMs;
             timerInputCalib.Start();
 
             SetStatus("Идет процесс калибровки...", -1);
@@ -949,15 +949,15 @@ namespace RmsMeterControlPanel.ActionControls
             // Uses the step whose normalized reference frequency is nearest 1.0, the nominal
             // point, to set the scale. With no steps, First() throws.
             InputCalibStep step = inputCalibSteps.OrderBy(s => Math.Abs(1.0f - s.ReferenceFrequency)).First();
-            double freqEtalon = Math.Abs(step.RealFrequency / step.ReferenceFrequency);
+            double freqRatio = Math.Abs(step.RealFrequency / step.ReferenceFrequency);
             // The high 16 bits of an IEEE double hold the sign, the 11-bit exponent in bits 4..14,
             // and the top mantissa bits below that. The shift is minus the unbiased exponent, less
             // one more when the top mantissa bit (bit 3) is set, so the ratio times 2^shift falls
             // roughly in [0.75, 1.5). For example, 8 has exponent 1026 and a clear bit 3, so the
             // shift is -3 and 8 becomes 1. 12 is 1.5·2^3, so bit 3 is set, the shift is -4 and 12
             // becomes 0.75.
-            ushort bytesFreq = BitConverter.ToUInt16(BitConverter.GetBytes(freqEtalon), 6);
-            return 1023 - ((bytesFreq >> 4) & 2047) - ((bytesFreq >> 3) & 1);
+            ushort freqHighBits = BitConverter.ToUInt16(BitConverter.GetBytes(freqRatio), 6);
+            return 1023 - ((freqHighBits >> 4) & 2047) - ((freqHighBits >> 3) & 1);
         }
 
         private int PreshiftRms()
@@ -965,9 +965,9 @@ namespace RmsMeterControlPanel.ActionControls
             // Same exponent-based preshift as the frequency one, applied to RMS. Its anchor is the
             // step nearest the nominal input value.
             InputCalibStep step = inputCalibSteps.OrderBy(s => Math.Abs(1.0f - s.ReferenceRms)).First();
-            double ampEtalon = Math.Abs(step.RealRms / step.ReferenceRms);
-            ushort bytesAmp = BitConverter.ToUInt16(BitConverter.GetBytes(ampEtalon), 6);
-            return 1023 - ((bytesAmp >> 4) & 2047) - ((bytesAmp >> 3) & 1);
+            double rmsRatio = Math.Abs(step.RealRms / step.ReferenceRms);
+            ushort rmsHighBits = BitConverter.ToUInt16(BitConverter.GetBytes(rmsRatio), 6);
+            return 1023 - ((rmsHighBits >> 4) & 2047) - ((rmsHighBits >> 3) & 1);
         }
 
         private float[] ApproximateFrequency()
@@ -979,14 +979,14 @@ namespace RmsMeterControlPanel.ActionControls
             // The number of coefficients is one less than the number of points, at least 2 and at
             // most 4. For example, 3 points give 2 coefficients and 7 points give 4. The config
             // always receives 4 floats, padded with zeros.
-            int startLength = Math.Max(2, Math.Min(points.Count() - 1, 4));
+            int startLength = Math.Max(2, Math.Min(points.Count() - 1, LanvaDor.RmsConverter.RmsConverterConfigPage.FreqNormalizationCoeffsMaxLength));
             double[] doubleCoeffs = Approximate(points, startLength);
             if (doubleCoeffs == null) return null;
             float[] floatCoeffs = Array.ConvertAll(doubleCoeffs, v => (float)v);
-            if (floatCoeffs.Length == 4) return floatCoeffs;
-            float[] fourFloatCoeffs = new float[4];
-            floatCoeffs.CopyTo(fourFloatCoeffs, 0);
-            return fourFloatCoeffs;
+            if (floatCoeffs.Length == LanvaDor.RmsConverter.RmsConverterConfigPage.FreqNormalizationCoeffsMaxLength) return floatCoeffs;
+            float[] paddedCoeffs = new float[LanvaDor.RmsConverter.RmsConverterConfigPage.FreqNormalizationCoeffsMaxLength];
+            floatCoeffs.CopyTo(paddedCoeffs, 0);
+            return paddedCoeffs;
         }
 
         private float[] ApproximateRms()
@@ -995,50 +995,50 @@ namespace RmsMeterControlPanel.ActionControls
             if (points.Count() < 2) points = new Point[1].Concat(points); //искусственная точка (0, 0)
             // Same rule as for frequency but capped at 6 coefficients. For example, 8 points give
             // 6. The array is padded to 6 floats.
-            int startLength = Math.Max(2, Math.Min(points.Count() - 1, 6));
+            int startLength = Math.Max(2, Math.Min(points.Count() - 1, LanvaDor.RmsConverter.RmsConverterConfigPage.RmsNormalizationCoeffsMaxLength));
             double[] doubleCoeffs = Approximate(points, startLength);
             if (doubleCoeffs == null) return null;
             float[] floatCoeffs = Array.ConvertAll(doubleCoeffs, v => (float)v);
-            if (floatCoeffs.Length == 6) return floatCoeffs;
-            float[] sixFloatCoeffs = new float[6];
-            floatCoeffs.CopyTo(sixFloatCoeffs, 0);
-            return sixFloatCoeffs;
+            if (floatCoeffs.Length == LanvaDor.RmsConverter.RmsConverterConfigPage.RmsNormalizationCoeffsMaxLength) return floatCoeffs;
+            float[] paddedCoeffs = new float[LanvaDor.RmsConverter.RmsConverterConfigPage.RmsNormalizationCoeffsMaxLength];
+            floatCoeffs.CopyTo(paddedCoeffs, 0);
+            return paddedCoeffs;
         }
 
         private double[] Approximate(IEnumerable<Point> points, int startLength)
         {
             double[,] matrix;
+            double[] powerSums;
             double[] coeffs;
-            double[] sums;
             do
             {
                 // Builds the least-squares normal equations for a polynomial with startLength
-                // coefficients. coeffs temporarily holds the power sums Σx^k for k = 0..2n-2, and
+                // coefficients. powerSums holds the power sums Σx^k for k = 0..2n-2, and
                 // the last column of the matrix holds Σx^i·y.
                 matrix = new double[startLength, startLength + 1];
-                coeffs = new double[startLength * 2 - 1];
+                powerSums = new double[startLength * 2 - 1];
                 foreach (Point point in points)
                 {
                     double pow = 1;
-                    coeffs[0] += pow;
+                    powerSums[0] += pow;
                     matrix[0, startLength] += point.Y;
                     int i;
                     for (i = 1; i < startLength; i++)
                     {
                         pow *= point.X;
-                        coeffs[i] += pow;
+                        powerSums[i] += pow;
                         matrix[i, startLength] += pow * point.Y;
                     }
-                    for (; i < coeffs.Length; i++)
-                        coeffs[i] += pow = pow * point.X;
+                    for (; i < powerSums.Length; i++)
+                        powerSums[i] += pow = pow * point.X;
                 }
                 // Each normal-matrix entry [x, y] is the power sum of degree x+y. This is why 2n-1
                 // sums were collected.
                 for (int x = 0; x < startLength; x++)
                     for (int y = 0; y < startLength; y++)
-                        matrix[x, y] = coeffs[x + y];
-                sums = LinearAlgebra.ResolveSlae(matrix);
-                while (sums == null || !TestSingular(sums))
+                        matrix[x, y] = powerSums[x + y];
+                coeffs = LinearAlgebra.ResolveSlae(matrix);
+                while (coeffs == null || !IsWellConditioned(coeffs))
                 {
                     // Lowers the polynomial order one step at a time until the system solves with
                     // sane values. Below two coefficients (a straight line) the fit is abandoned
@@ -1056,22 +1056,21 @@ namespace RmsMeterControlPanel.ActionControls
                         newMatrix[i, startLength] = matrix[i, startLength + 1];
                     }
                     matrix = newMatrix;
-                    sums = LinearAlgebra.ResolveSlae(matrix);
+                    coeffs = LinearAlgebra.ResolveSlae(matrix);
                 }
             } while (false);
-            return sums;
+            return coeffs;
         }
 
-        private bool TestSingular(double[] array)
+        private bool IsWellConditioned(double[] solution)
         {
-            foreach (double val in array)
+            foreach (double val in solution)
             {
-                double abs = (double)val;
                 // Extracts the unbiased binary exponent of the double. An exponent above 63 means
                 // |value| ≥ 2^64, and such a solution is treated as coming from a near-singular
                 // system.
-                int absExp = (BitConverter.ToInt16(BitConverter.GetBytes(abs), 6) >> 4 & 2047) - 1023;
-                if (absExp > 63) return false;
+                int exponent = (BitConverter.ToInt16(BitConverter.GetBytes(val), 6) >> 4 & 2047) - 1023;
+                if (exponent > 63) return false;
             }
             return true;
         }
@@ -1143,7 +1142,7 @@ namespace RmsMeterControlPanel.ActionControls
             configBytes2.CopyTo(configBytes, configBytes1.Length);
             try
             {
-                config2.SetBytes(configBytes, 0, configBytes.Length);
+                analogOutConfig.SetBytes(configBytes, 0, configBytes.Length);
             }
             catch
             {
@@ -1156,7 +1155,7 @@ namespace RmsMeterControlPanel.ActionControls
             bytes[1] = (byte)comboBoxAnalogOut.SelectedIndex;
             // A fill factor is sent as a fraction of uint.MaxValue. For example, 0.4 becomes
             // 1717986918, written little-endian at byte 2 after the command and output index.
-            BitConverter.GetBytes((uint)(uint.MaxValue * this.analogIns[0])).CopyTo(bytes, 2);
+            BitConverter.GetBytes((uint)(uint.MaxValue * this.testFillFactors[0])).CopyTo(bytes, 2);
             if (!MeterHelper.WritePage((ushort)PageIdentifier.Control, bytes, false))
             {
                 CancelAnalogCalibration();
@@ -1184,11 +1183,11 @@ namespace RmsMeterControlPanel.ActionControls
                 SetStatus(StatusCategory.Warning, "Значение задано неверно", null);
                 return;
             }
-            analogOuts[0] = value;
+            measuredOutputs[0] = value;
             byte[] bytes = new byte[6];
             bytes[0] = (byte)ControlPageIdentifier.AnalogOutSetTestState;
             bytes[1] = (byte)comboBoxAnalogOut.SelectedIndex;
-            BitConverter.GetBytes((uint)(uint.MaxValue * this.analogIns[1])).CopyTo(bytes, 2);
+            BitConverter.GetBytes((uint)(uint.MaxValue * this.testFillFactors[1])).CopyTo(bytes, 2);
             if (!MeterHelper.WritePage((ushort)PageIdentifier.Control, bytes, false))
             {
                 CancelAnalogCalibration();
@@ -1215,18 +1214,18 @@ namespace RmsMeterControlPanel.ActionControls
                 SetStatus(StatusCategory.Warning, "Значение задано неверно", null);
                 return;
             }
-            analogOuts[1] = value;
+            measuredOutputs[1] = value;
 
-            LanvaDor.RmsConverter.RmsConverterConfigPage.AnalogOutSettings settings = config2.AnalogOuts[comboBoxAnalogOut.SelectedIndex];
+            LanvaDor.RmsConverter.RmsConverterConfigPage.AnalogOutSettings settings = analogOutConfig.AnalogOuts[comboBoxAnalogOut.SelectedIndex];
             // Solves a·reading + b = fill for the two points measured so far. This gives the fill
             // factor that produces any wanted output value.
             double[,] matrix = new double[2, 3];
-            matrix[0, 0] = analogOuts[0];
+            matrix[0, 0] = measuredOutputs[0];
             matrix[0, 1] = 1;
-            matrix[0, 2] = analogIns[0];
-            matrix[1, 0] = analogOuts[1];
+            matrix[0, 2] = testFillFactors[0];
+            matrix[1, 0] = measuredOutputs[1];
             matrix[1, 1] = 1;
-            matrix[1, 2] = analogIns[1];
+            matrix[1, 2] = testFillFactors[1];
             double[] coeffs = LinearAlgebra.ResolveSlae(matrix);
             if (coeffs == null)
             {
@@ -1239,13 +1238,13 @@ namespace RmsMeterControlPanel.ActionControls
             // The next two test points lie 5% of the nominal range inside each end. For example,
             // with a minimum of 4 and a maximum of 20, the range is 16 and the points are 4.8 and
             // 19.2.
-            analogIns[2] = coeffs[0] * (settings.NominalMinValue + range * 0.05) + coeffs[1];
-            analogIns[3] = coeffs[0] * (settings.NominalMaxValue - range * 0.05) + coeffs[1];
+            testFillFactors[2] = coeffs[0] * (settings.NominalMinValue + range * 0.05) + coeffs[1];
+            testFillFactors[3] = coeffs[0] * (settings.NominalMaxValue - range * 0.05) + coeffs[1];
 
             byte[] bytes = new byte[6];
             bytes[0] = (byte)ControlPageIdentifier.AnalogOutSetTestState;
             bytes[1] = (byte)comboBoxAnalogOut.SelectedIndex;
-            BitConverter.GetBytes((uint)(uint.MaxValue * this.analogIns[2])).CopyTo(bytes, 2);
+            BitConverter.GetBytes((uint)(uint.MaxValue * this.testFillFactors[2])).CopyTo(bytes, 2);
             if (!MeterHelper.WritePage((ushort)PageIdentifier.Control, bytes, false))
             {
                 CancelAnalogCalibration();
@@ -1272,11 +1271,11 @@ namespace RmsMeterControlPanel.ActionControls
                 SetStatus(StatusCategory.Warning, "Значение задано неверно", null);
                 return;
             }
-            analogOuts[2] = value;
+            measuredOutputs[2] = value;
             byte[] bytes = new byte[6];
             bytes[0] = (byte)ControlPageIdentifier.AnalogOutSetTestState;
             bytes[1] = (byte)comboBoxAnalogOut.SelectedIndex;
-            BitConverter.GetBytes((uint)(uint.MaxValue * this.analogIns[3])).CopyTo(bytes, 2);
+            BitConverter.GetBytes((uint)(uint.MaxValue * this.testFillFactors[3])).CopyTo(bytes, 2);
             if (!MeterHelper.WritePage((ushort)PageIdentifier.Control, bytes, false))
             {
                 CancelAnalogCalibration();
@@ -1308,16 +1307,16 @@ namespace RmsMeterControlPanel.ActionControls
             // right settings.
             CancelAnalogCalibration();
 
-            analogOuts[3] = value;
+            measuredOutputs[3] = value;
 
-            LanvaDor.RmsConverter.RmsConverterConfigPage.AnalogOutSettings settings = config2.AnalogOuts[comboBoxAnalogOut.SelectedIndex];
+            LanvaDor.RmsConverter.RmsConverterConfigPage.AnalogOutSettings settings = analogOutConfig.AnalogOuts[comboBoxAnalogOut.SelectedIndex];
             double[,] matrix = new double[2, 3];
-            matrix[0, 0] = analogOuts[2];
+            matrix[0, 0] = measuredOutputs[2];
             matrix[0, 1] = 1;
-            matrix[0, 2] = analogIns[2];
-            matrix[1, 0] = analogOuts[3];
+            matrix[0, 2] = testFillFactors[2];
+            matrix[1, 0] = measuredOutputs[3];
             matrix[1, 1] = 1;
-            matrix[1, 2] = analogIns[3];
+            matrix[1, 2] = testFillFactors[3];
             double[] coeffs = LinearAlgebra.ResolveSlae(matrix);
             if (coeffs == null)
             {
@@ -1325,16 +1324,14 @@ namespace RmsMeterControlPanel.ActionControls
                 SetStatus(StatusCategory.Error, "Калибровка невозможна", null);
                 return;
             }
-            double accuracyMax = settings.NominalMaxValue;
-            double accuracyMin = settings.NominalMinValue;
             // The line through the two inner points is extended to the nominal ends. The fill
             // factors at those ends are stored as the output's minimum and maximum.
-            double result1Max = coeffs[0] * accuracyMin + coeffs[1];
-            double result2Max = coeffs[0] * accuracyMax + coeffs[1];
-            settings.MinFillFactor = (uint)Math.Round(result1Max * uint.MaxValue);
-            settings.MaxFillFactor = (uint)Math.Round(result2Max * uint.MaxValue);
+            double minFillFactor = coeffs[0] * settings.NominalMinValue + coeffs[1];
+            double maxFillFactor = coeffs[0] * settings.NominalMaxValue + coeffs[1];
+            settings.MinFillFactor = (uint)Math.Round(minFillFactor * uint.MaxValue);
+            settings.MaxFillFactor = (uint)Math.Round(maxFillFactor * uint.MaxValue);
 
-            byte[] configBytes = config2.GetBytes();
+            byte[] configBytes = analogOutConfig.GetBytes();
             byte[] configBytes1 = new byte[144];
             byte[] configBytes2 = new byte[configBytes.Length - configBytes1.Length];
             Array.Copy(configBytes, 0, configBytes1, 0, configBytes1.Length);

@@ -46,7 +46,7 @@ namespace RmsMeterControlPanel.ActionControls
 		private int deviceItemIndex = -1;
 		private object view;
 		private Editor editor;
-		private bool cancelConfigMode;
+		private bool updatingViewList;
 		private bool blockInvoke_viewComboBox_SelectedIndexChanged;
 
 		private IContainer components = null;
@@ -86,7 +86,7 @@ namespace RmsMeterControlPanel.ActionControls
 
 			for (int i = 0; i < devices.Length; i++)
 			{
-				foreach (ConfigPartView view in devices[i].ConfigViews) view.SetSource(devices[i].Config);
+				foreach (ConfigPartView configView in devices[i].ConfigViews) configView.SetSource(devices[i].Config);
 				ToolStripMenuItem newMenuItem = new ToolStripMenuItem(devices[i].ModelName);
 				newMenuItem.Tag = i;
 				newMenuItem.Click += new EventHandler(newMenuItem_Click);
@@ -97,11 +97,11 @@ namespace RmsMeterControlPanel.ActionControls
 		private void newMenuItem_Click(object sender, EventArgs e)
 		{
 			// Tag holds the index into devices set in the constructor.
-			int newDevice = (int)((ToolStripMenuItem)sender).Tag;
+			int deviceIndex = (int)((ToolStripMenuItem)sender).Tag;
 			// Configs are static and shared, so resetting to defaults replaces whatever was being
 			// edited.
-			devices[newDevice].Config.SetDefaults();
-			SetConfig(newDevice);
+			devices[deviceIndex].Config.SetDefaults();
+			SetConfig(deviceIndex);
 		}
 
 		#endregion
@@ -131,7 +131,7 @@ namespace RmsMeterControlPanel.ActionControls
 		{
 			// While the combo box is cleared and refilled it raises selection events; this flag
 			// makes SelectView and CommitConfigChanges ignore them until the list is consistent.
-			cancelConfigMode = true;
+			updatingViewList = true;
 			viewComboBox.Items.Clear();
 
 			deviceItemIndex = newDeviceItemIndex;
@@ -146,7 +146,7 @@ namespace RmsMeterControlPanel.ActionControls
 				viewComboBox.SelectedIndex = 0;
 			}
 
-			cancelConfigMode = false;
+			updatingViewList = false;
 			// Applied after the flag is reset; with index -1 SelectedItem is null, so both editors
 			// are hidden. Reselecting the same view keeps the grid as it was, so it is refreshed to
 			// show the new Config values.
@@ -161,7 +161,7 @@ namespace RmsMeterControlPanel.ActionControls
 		/// <summary>Переключиться на отображение указанного "вида" конфигурации. Установка <see cref="view"/> обновляет его отображение в редакторе.</summary>
 		private void SelectView(object newView)
 		{
-			if (cancelConfigMode) return;
+			if (updatingViewList) return;
 			// Reselecting the same view does nothing, so the hex editor keeps its current contents
 			// and undo history.
 			if (view == newView) return;
@@ -206,7 +206,7 @@ namespace RmsMeterControlPanel.ActionControls
 
 		private bool CommitConfigChanges()
 		{
-			if (cancelConfigMode) return true;
+			if (updatingViewList) return true;
 			if (editor != Editor.HexEditor) return true;
 
 			byte[] newBytes = hexEditor.Data.ToArray();
@@ -321,11 +321,11 @@ namespace RmsMeterControlPanel.ActionControls
 		private void readToolStripButton_Click(object sender, EventArgs e)
 		{
 			MeterHelper.Open();
-			byte[] page1 = MeterHelper.ReadPage(2, 0x0000, 144, false);
+			byte[] page1 = MeterHelper.ReadPage(StandardPageNumbers.Config, 0x0000, 144, false);
 			// The rest of the config is read in a second request starting at offset 144; the two
 			// parts are joined in order, so with a config length of, say, 200, offsets 0..143 and
 			// 144..199 together form the full image.
-			byte[] page2 = MeterHelper.ReadPage(2, 144, devices[0].Config.Length - 144, false);
+			byte[] page2 = MeterHelper.ReadPage(StandardPageNumbers.Config, 144, devices[0].Config.Length - 144, false);
 			MeterHelper.Close();
 			if (page1 == null || page2 == null)
 			{
@@ -360,19 +360,19 @@ namespace RmsMeterControlPanel.ActionControls
 			Array.Copy(curData, page1.Length, page2, 0, page2.Length);
 
 			MeterHelper.Open();
-			bool ok = MeterHelper.WritePage(2, page1, false)
-				&& MeterHelper.WritePage(2, page1.Length, page2, false);
+			bool ok = MeterHelper.WritePage(StandardPageNumbers.Config, page1, false)
+				&& MeterHelper.WritePage(StandardPageNumbers.Config, page1.Length, page2, false);
 			if (!ok) AltMessageBox.ShowError("При записи произошла ошибка.");
-			byte[] page1ff = MeterHelper.ReadPage(2, 0x0000, 144, false);
-			byte[] page2ff = MeterHelper.ReadPage(2, 144, devices[0].Config.Length - 144, false);
+			byte[] readBack1 = MeterHelper.ReadPage(StandardPageNumbers.Config, 0x0000, 144, false);
+			byte[] readBack2 = MeterHelper.ReadPage(StandardPageNumbers.Config, 144, devices[0].Config.Length - 144, false);
 			MeterHelper.Close();
 			// Verification reads the device back even if the write reported failure, and compares
 			// each written part byte-for-byte; the second part may come back longer than written,
 			// so only its first page2.Length bytes are compared.
-			if (page1ff == null || page2ff == null
-				|| !ListTools.Equals<byte>(page1, 0, page1ff, 0, page1.Length)
-				|| page2ff.Length < page2.Length
-				|| !ListTools.Equals<byte>(page2, 0, page2ff, 0, page2.Length))
+			if (readBack1 == null || readBack2 == null
+				|| !ListTools.Equals<byte>(page1, 0, readBack1, 0, page1.Length)
+				|| readBack2.Length < page2.Length
+				|| !ListTools.Equals<byte>(page2, 0, readBack2, 0, page2.Length))
 			{
 				AltMessageBox.ShowError("При проверке корректности записи произошла ошибка.");
 			}

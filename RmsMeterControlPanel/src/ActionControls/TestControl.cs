@@ -244,8 +244,8 @@ namespace RmsMeterControlPanel.ActionControls
 			}
 			// The configuration page is read in two requests, the first 144 bytes and then the
 			// rest, and joined before parsing.
-			byte[] buffer = MeterHelper.ReadPage((ushort)2, 0, 144, false);
-			byte[] buffer2 = MeterHelper.ReadPage((ushort)2, 144, config.Length - 144, false);
+			byte[] buffer = MeterHelper.ReadPage(LanvaDor.Common.StandardPageNumbers.Config, 0, 144, false);
+			byte[] buffer2 = MeterHelper.ReadPage(LanvaDor.Common.StandardPageNumbers.Config, 144, config.Length - 144, false);
 			if (buffer == null || buffer2 == null)
 			{
 				SetStatus(StatusCategory.Error, "Ошибка связи с прибором");
@@ -291,13 +291,13 @@ namespace RmsMeterControlPanel.ActionControls
 					labelFreq.Text = "Н/Д";
 					return;
 				}
-				int dec;
+				int intDigits;
 				if (scaleIndex == 1)
 				{
 					// Percent scale treats the reading as a fraction of nominal, so 0.5 shows as
 					// 50.000.
 					rms *= 100;
-					dec = 3;
+					intDigits = 3;
 				}
 				else if (scaleIndex == 2)
 				{
@@ -307,7 +307,7 @@ namespace RmsMeterControlPanel.ActionControls
 					float scaleValue = Math.Max(Math.Abs(config.NominalOutputMinValue), Math.Abs(config.NominalOutputMaxValue));
 					// Digits before the point grow with the largest output magnitude so the label
 					// keeps six digits in total; e.g. magnitude 250 gives format "000.000".
-					dec = scaleValue < 10 ? 1 : scaleValue < 100 ? 2 : scaleValue < 1000 ? 3 : scaleValue < 10000 ? 4 : 5;
+					intDigits = scaleValue < 10 ? 1 : scaleValue < 100 ? 2 : scaleValue < 1000 ? 3 : scaleValue < 10000 ? 4 : 5;
 				}
 				else
 				{
@@ -315,15 +315,15 @@ namespace RmsMeterControlPanel.ActionControls
 					// and reading 0.2 give 1.0 with format "0.00000".
 					rms *= config.NominalInputValue;
 					float scaleValue = config.NominalInputValue;
-					dec = scaleValue < 10 ? 1 : scaleValue < 100 ? 2 : scaleValue < 1000 ? 3 : scaleValue < 10000 ? 4 : 5;
+					intDigits = scaleValue < 10 ? 1 : scaleValue < 100 ? 2 : scaleValue < 1000 ? 3 : scaleValue < 10000 ? 4 : 5;
 				}
 				if (float.IsNaN(freq))
 					freq = 0;
 				else
 					freq *= 50;
-				// The integer part has dec digits and the fraction 6 - dec, so dec must stay
-				// within 1..6 or the format string breaks.
-				labelRms.Text = rms.ToString(new string('0', dec) + "." + new string('0', 6 - dec));
+				// The integer part has intDigits digits and the fraction 6 - intDigits, so intDigits
+				// must stay within 1..6 or the format string breaks.
+				labelRms.Text = rms.ToString(new string('0', intDigits) + "." + new string('0', 6 - intDigits));
 				labelFreq.Text = freq.ToString("0.0000");
 				oscRms.Values.Add(rms);
 				oscFreq.Values.Add(freq);
@@ -336,7 +336,7 @@ namespace RmsMeterControlPanel.ActionControls
 			ReadFileRecordRequest request = new ReadFileRecordRequest();
 			request.Address = MeterHelper.Address;
 			// Requests four registers matching the four the reply handler accepts.
-			request.Segments.Add(new FileSegmentHeader((ushort)4, (ushort)8, (ushort)4));
+			request.Segments.Add(new FileSegmentHeader(LanvaDor.Common.StandardPageNumbers.Status, 8, 4));
 			MeterHelper.Send(request);
 		}
 
