@@ -1,6 +1,6 @@
 // RmsMeterDevice: a plain stand-in for the Е854ЭЛ RMS meter, used for tests and for trying the
 // control panel by hand. It is NOT the device firmware and does not rebuild it: it only answers
-// the Modbus RTU requests the control panel sends (see "Device contract" in PLAN.md), computing
+// the Modbus RTU requests the control panel sends, computing
 // every answer from its stored pages, its command state and the applied signal given on the
 // command line. Exception replies: 1 for a function other than 0x14/0x15, 2 for an unknown page,
 // a range outside a page or a write to the status page, 3 for an unknown or malformed command.

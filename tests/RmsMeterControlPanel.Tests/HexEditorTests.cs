@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RmsMeterControlPanel.Tests
 {
-    // Job 12: HexEditor shows bytes in groups; typed digits, Delete and Backspace edit Data.
+    // HexEditor shows bytes in groups; typed digits, Delete and Backspace edit Data.
     public class HexEditorTests
     {
         // Feeds keys through the control's own key handlers, as the window would.

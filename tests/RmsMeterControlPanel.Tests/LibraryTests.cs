@@ -14,7 +14,7 @@ using Xunit;
 
 namespace RmsMeterControlPanel.Tests
 {
-    // Jobs 14, 15, 16: ScaleInfo, ConnectControl and the small helpers.
+    // ScaleInfo, ConnectControl and the small helpers.
     public class LibraryTests
     {
         static string Join(IEnumerable<float> values)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace RmsMeterControlPanel.Tests
 {
-    // Job 10: every request/response builds its frame and parses back into an equal packet.
+    // Every request/response builds its frame and parses back into an equal packet.
     public class ModbusFrameTests
     {
         static readonly bool[] Flags = { true, false, true, true, false, false, true, false, true, true };

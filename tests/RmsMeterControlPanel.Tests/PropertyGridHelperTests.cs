@@ -10,7 +10,7 @@ using Xunit;
 
 namespace RmsMeterControlPanel.Tests
 {
-    // Job 13: converters and wrappers the PropertyGrid uses, driven through TypeDescriptor.
+    // Converters and wrappers the PropertyGrid uses, driven through TypeDescriptor.
     public class PropertyGridHelperTests
     {
         public enum Mode { [UFStringEquivalent("выкл")] Off, [UFStringEquivalent("вкл")] On, Other }
