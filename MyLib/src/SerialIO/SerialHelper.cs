@@ -119,8 +119,8 @@ namespace MyLib.SerialIO
 			{
 				EventHandler<ReceivedEventArgs> received = receivedHandler;
 				EventHandler<ReceivedEventArgs> assumed;
-				// Lock-free add: if another thread changed receivedHandler in the meantime, CompareExchange
-				// returns the new value and the loop combines again against that value.
+				// Lock-free add: if another thread changed receivedHandler in the meantime,
+				// CompareExchange returns the new value and the loop combines again against that value.
 				do
 				{
 					assumed = received;
